@@ -1,0 +1,10 @@
+using Nop.Plugin.Payments.Billdesk.Domain;
+namespace Nop.Plugin.Payments.Billdesk.Services;
+
+public interface IBilldeskDataTrackerService
+{
+    Task<StoreBilldeskTransationData> GetByIdBilldeskData(int noporderid);
+    Task<StoreBilldeskTransationData> GetByOrderId(int noporderid);
+    Task InsertBilldeskData(StoreBilldeskTransationData billdeskdata);
+    Task UpdateBilldeskData(StoreBilldeskTransationData billdeskdata);
+}
