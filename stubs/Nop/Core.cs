@@ -1,5 +1,6 @@
 // Stand-in for nopCommerce's Nop.Core: only the types and members the Billdesk plugin uses.
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Nop.Core.Configuration;
@@ -33,6 +34,40 @@ namespace Nop.Core
     public interface IWebHelper
     {
         string GetStoreLocation();
+    }
+
+    /// <summary>
+    /// The one store, configured at store scope 0 (all stores)
+    /// </summary>
+    public class StoreContext : IStoreContext
+    {
+        public Task<Store> GetCurrentStoreAsync() => Task.FromResult(new Store { Id = 1 });
+
+        public Task<int> GetActiveStoreScopeConfigurationAsync() => Task.FromResult(0);
+    }
+
+    /// <summary>
+    /// The one customer (sign-in is not rebuilt)
+    /// </summary>
+    public class WorkContext : IWorkContext
+    {
+        public Task<Customer> GetCurrentCustomerAsync() => Task.FromResult(new Customer { Id = 1 });
+    }
+
+    public class WebHelper : IWebHelper
+    {
+        private readonly IHttpContextAccessor _httpContextAccessor;
+
+        public WebHelper(IHttpContextAccessor httpContextAccessor)
+        {
+            _httpContextAccessor = httpContextAccessor;
+        }
+
+        public string GetStoreLocation()
+        {
+            var request = _httpContextAccessor.HttpContext.Request;
+            return $"{request.Scheme}://{request.Host}{request.PathBase}/";
+        }
     }
 }
 
@@ -105,7 +140,15 @@ namespace Nop.Core.Domain.Orders
         public DateTime CreatedOnUtc { get; set; }
     }
 
-    public class ShoppingCartItem : BaseEntity { }
+    public class ShoppingCartItem : BaseEntity
+    {
+        public int Quantity { get; set; }
+
+        /// <summary>
+        /// The line's unit price (this stand-in has no catalog)
+        /// </summary>
+        public decimal CustomerEnteredPrice { get; set; }
+    }
 
     public enum ShoppingCartType
     {

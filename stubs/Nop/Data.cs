@@ -4,6 +4,10 @@ using System.Linq.Expressions;
 using FluentMigrator;
 using FluentMigrator.Builders.Create;
 using FluentMigrator.Builders.Create.Table;
+using LinqToDB;
+using LinqToDB.Async;
+using LinqToDB.Data;
+using LinqToDB.Mapping;
 using Nop.Core;
 using Nop.Core.Caching;
 using Nop.Data.Mapping;
@@ -17,6 +21,44 @@ namespace Nop.Data
         Task InsertAsync(TEntity entity);
         Task UpdateAsync(TEntity entity);
         IQueryable<TEntity> Table { get; }
+    }
+
+    /// <summary>
+    /// Repository over the SQLite database the host configures, one connection per scope
+    /// </summary>
+    public class EntityRepository<TEntity> : IRepository<TEntity>, IDisposable where TEntity : BaseEntity
+    {
+        private static readonly MappingSchema Mapping = CreateMapping();
+        private readonly DataConnection _dataConnection;
+
+        public EntityRepository(DataOptions dataOptions)
+        {
+            _dataConnection = new DataConnection(dataOptions.UseMappingSchema(Mapping));
+        }
+
+        private static MappingSchema CreateMapping()
+        {
+            var mappingSchema = new MappingSchema();
+            new FluentMappingBuilder(mappingSchema).Entity<TEntity>()
+                .HasTableName(NameCompatibilityManager.GetTableName(typeof(TEntity)))
+                .Property(entity => entity.Id).IsPrimaryKey().IsIdentity()
+                .Build();
+            return mappingSchema;
+        }
+
+        public IQueryable<TEntity> Table => _dataConnection.GetTable<TEntity>();
+
+        public Task<TEntity> GetByIdAsync(int? id, Func<IStaticCacheManager, CacheKey> getCacheKey = null) =>
+            Table.FirstOrDefaultAsync(entity => entity.Id == id);
+
+        public async Task InsertAsync(TEntity entity)
+        {
+            entity.Id = await _dataConnection.InsertWithInt32IdentityAsync(entity);
+        }
+
+        public Task UpdateAsync(TEntity entity) => _dataConnection.UpdateAsync(entity);
+
+        public void Dispose() => _dataConnection.Dispose();
     }
 }
 

@@ -5,7 +5,9 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Abstractions;
 using Microsoft.AspNetCore.Mvc.ActionConstraints;
+using Microsoft.AspNetCore.Mvc.ModelBinding.Metadata;
 using Microsoft.AspNetCore.Routing;
+using Nop.Services.Localization;
 using Nop.Web.Framework.Controllers;
 
 namespace Nop.Web.Framework
@@ -82,6 +84,25 @@ namespace Nop.Web.Framework.Mvc.ModelBinding
         }
 
         public string ResourceKey { get; }
+    }
+
+    /// <summary>
+    /// Gives a model property marked with NopResourceDisplayName the locale string of its resource key
+    /// </summary>
+    public class NopMetadataProvider : IDisplayMetadataProvider
+    {
+        private readonly ILocalizationService _localizationService;
+
+        public NopMetadataProvider(ILocalizationService localizationService)
+        {
+            _localizationService = localizationService;
+        }
+
+        public void CreateDisplayMetadata(DisplayMetadataProviderContext context)
+        {
+            if (context.Attributes.OfType<NopResourceDisplayNameAttribute>().FirstOrDefault() is { } attribute)
+                context.DisplayMetadata.DisplayName = () => _localizationService.GetResourceAsync(attribute.ResourceKey).Result;
+        }
     }
 }
 
