@@ -7,6 +7,7 @@ using Nop.Core;
 using Nop.Core.Domain.Orders;
 using Nop.Core.Domain.Payments;
 using Nop.Plugin.Payments.Billdesk;
+using Nop.Services.Configuration;
 using Nop.Services.Orders;
 using Nop.Services.Payments;
 
@@ -117,12 +118,18 @@ public class AdminController : HostController
     }
 
     /// <summary>
-    /// Installs the plugin as nopCommerce does: its migrations, then its InstallAsync
+    /// Installs the plugin as nopCommerce does: its migrations, then its InstallAsync; then points its UAT
+    /// address at the BillDesk stand-in
     /// </summary>
     public static async Task InstallPluginAsync(IServiceProvider services)
     {
         services.GetRequiredService<IMigrationRunner>().MigrateUp();
         await services.GetRequiredService<BilldeskPaymentProcessor>().InstallAsync();
+
+        var settingService = services.GetRequiredService<ISettingService>();
+        var settings = await settingService.LoadSettingAsync<BilldeskPaymentSettings>();
+        settings.UatUrl = services.GetRequiredService<IConfiguration>()["Billdesk:UatUrl"];
+        await settingService.SaveSettingAsync(settings);
     }
 
     public async Task<IActionResult> Index()

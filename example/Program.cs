@@ -1,6 +1,7 @@
 // Example host: does nopCommerce's part for the Billdesk plugin. It registers the stand-in services of stubs/Nop,
 // loads the plugin's controllers, views and routes, runs its migration on a fresh SQLite database, installs it,
-// and serves the few store pages around a payment method (Controllers.cs).
+// and serves the few store pages around a payment method (Controllers.cs). It starts the BillDesk stand-in
+// (stubs/Billdesk) with itself and points the plugin's UAT address at it.
 using FluentMigrator.Runner;
 using LinqToDB;
 using LinqToDB.DataProvider.SQLite;
@@ -76,6 +77,10 @@ services.AddOptions<MvcOptions>().Configure<ILocalizationService>((options, loca
     options.ModelMetadataDetailsProviders.Add(new NopMetadataProvider(localizationService)));
 
 var app = builder.Build();
+
+var gateway = await Billdesk.Gateway.StartAsync(app.Configuration.GetSection("Billdesk"));
+app.Lifetime.ApplicationStopped.Register(() => gateway.DisposeAsync().AsTask().Wait());
+app.Configuration["Billdesk:UatUrl"] = gateway.Urls.First() + "/";
 
 using (var scope = app.Services.CreateScope())
 {

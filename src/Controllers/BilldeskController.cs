@@ -256,7 +256,7 @@ namespace Nop.Plugin.Payments.Billdesk.Controllers
 
                     if (Environment=="UAT")
                     {
-                        url="https://uat1.billdesk.com/u2/payments/ve1_2/orders/create";
+                        url=_billdeskPaymentSettings.UatUrl + "u2/payments/ve1_2/orders/create";
                     }
                     else
                     {

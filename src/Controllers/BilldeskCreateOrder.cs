@@ -186,7 +186,7 @@ namespace Nop.Plugin.Payments.Billdesk.Controllers
 
                     string url ="";
                     if(_billdeskPaymentSettings.Environment == "UAT"){
-                        url = "https://uat1.billdesk.com/u2/payments/ve1_2/orders/create";
+                        url = _billdeskPaymentSettings.UatUrl + "u2/payments/ve1_2/orders/create";
                     }else{
                        url = "https://api.billdesk.com/payments/ve1_2/orders/create"; 
                     }
@@ -298,7 +298,7 @@ namespace Nop.Plugin.Payments.Billdesk.Controllers
 
                     string url ="";
                     if(_billdeskPaymentSettings.Environment == "UAT"){
-                        url = "https://uat1.billdesk.com/u2/payments/ve1_2/orders/create";
+                        url = _billdeskPaymentSettings.UatUrl + "u2/payments/ve1_2/orders/create";
                     }else{
                        url = "https://api.billdesk.com/payments/ve1_2/orders/create"; 
                     }

@@ -1,21 +1,31 @@
+using System.Net.Http.Json;
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
+using Nop.Services.Orders;
 
 namespace Nop.Plugin.Payments.Billdesk.Tests;
 
 /// <summary>
-/// The example host, started afresh for a test, with a browser that does not follow redirects
+/// The example host, started afresh for a test with the BillDesk stand-in on a free loopback port,
+/// and a browser that does not follow redirects
 /// </summary>
 public class Host : WebApplicationFactory<Program>
 {
     private HttpClient _browser;
 
+    protected override void ConfigureWebHost(IWebHostBuilder builder) => builder.UseSetting("Billdesk:Port", "0");
+
     public HttpClient Browser => _browser ??= CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
 
     public T Get<T>() => Services.CreateScope().ServiceProvider.GetRequiredService<T>();
 
-    public Task<HttpResponseMessage> PostAsync(string url, params (string name, string value)[] form) =>
-        Browser.PostAsync(url, new FormUrlEncodedContent(form.Select(field => KeyValuePair.Create(field.name, field.value))));
+    public static FormUrlEncodedContent Form(params (string name, string value)[] fields) =>
+        new(fields.Select(field => KeyValuePair.Create(field.name, field.value)));
+
+    public Task<HttpResponseMessage> PostAsync(string url, params (string name, string value)[] form) => Browser.PostAsync(url, Form(form));
 
     /// <summary>
     /// Saves the settings on the plugin's configure page
@@ -23,6 +33,28 @@ public class Host : WebApplicationFactory<Program>
     public Task<HttpResponseMessage> ConfigureAsync(params (string name, string value)[] settings) =>
         PostAsync("/Admin/Billdesk/Configure", settings.Append(("save", "")).ToArray());
 
-    public Task<HttpResponseMessage> ConfigureAsync() => ConfigureAsync(
-        ("MerchantId", "BDMERCID"), ("MerchantKey", "merchant-secret-key"), ("ClientId", "bdclientid"), ("Itemcode", "DIRECT"), ("Environment", "UAT"));
+    /// <summary>
+    /// Saves the credentials of the stand-in's merchant (example/appsettings.json), UAT environment
+    /// </summary>
+    public Task<HttpResponseMessage> ConfigureAsync(bool childWindow = false) => ConfigureAsync(
+        ("MerchantId", "BDUATMERC"), ("MerchantKey", "uat-merchant-secret-key"), ("ClientId", "bduatclient"), ("Itemcode", "DIRECT"),
+        ("Environment", "UAT"), ("ChildWindow", childWindow.ToString()));
+
+    /// <summary>
+    /// Creates the gateway order for a placed order as the payment page does, and pays it at the gateway with
+    /// the given auth status; gives the return address and the transaction_response the gateway posts there
+    /// </summary>
+    public async Task<(string returnUrl, string transactionResponse)> PayAtGatewayAsync(string authStatus, int orderId = 1)
+    {
+        var order = await Get<IOrderService>().GetOrderByIdAsync(orderId);
+        var gatewayOrder = JsonNode.Parse(await Browser.GetFromJsonAsync<string>(
+            $"/Plugins/Billdesk/CreateOrderChildwindow?orderid={order.OrderGuid}&total={order.OrderTotal}&noporderid={order.Id}"));
+        using var gateway = new HttpClient { BaseAddress = new Uri(Get<BilldeskPaymentSettings>().UatUrl) };
+        await gateway.PostAsync("stub/auth_status", Form(("auth_status", authStatus)));
+
+        var page = await (await gateway.PostAsync("pay", Form(("bdorderid", gatewayOrder["bdorderid"].ToString()),
+            ("token", gatewayOrder["links"][1]["headers"]["authorization"].ToString()), ("action", "pay")))).Content.ReadAsStringAsync();
+        var answer = Regex.Match(page, "action=\"([^\"]+)\".*name=\"transaction_response\" value=\"([^\"]+)\"");
+        return (new Uri(answer.Groups[1].Value).PathAndQuery, answer.Groups[2].Value);
+    }
 }

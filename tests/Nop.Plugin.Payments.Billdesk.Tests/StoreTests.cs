@@ -50,7 +50,7 @@ public class StoreTests
         await host.Get<BilldeskPaymentProcessor>().UpdateAsync("1.00", "1.09");
 
         var settings = await host.Get<ISettingService>().LoadSettingAsync<BilldeskPaymentSettings>();
-        Assert.Equal(("BDMERCID", "merchant-secret-key", "UAT"), (settings.MerchantId, settings.MerchantKey, settings.Environment));
+        Assert.Equal(("BDUATMERC", "uat-merchant-secret-key", "UAT"), (settings.MerchantId, settings.MerchantKey, settings.Environment));
     }
 
     [Fact]

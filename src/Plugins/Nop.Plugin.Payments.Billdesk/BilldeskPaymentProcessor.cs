@@ -277,7 +277,7 @@ public class BilldeskPaymentProcessor : BasePlugin, IPaymentMethod
             string url = "";
             if (_billdeskPaymentSettings.Environment == "UAT")
             {
-                url = "https://uat1.billdesk.com/u2/payments/ve1_2/refunds/create";
+                url = _billdeskPaymentSettings.UatUrl + "u2/payments/ve1_2/refunds/create";
             }
             else
             {
@@ -303,6 +303,7 @@ public class BilldeskPaymentProcessor : BasePlugin, IPaymentMethod
 
                 var record = new StoreBilldeskTransationData()
                 {
+                    Id = refunddata.Id,
                     noporderid = refunddata.noporderid,
                     orderid = refunddata.orderid,
                     transactionid = refunddata.transactionid,

@@ -53,4 +53,9 @@ public class BilldeskPaymentSettings : ISettings
     /// Gets or Sets a value indicating PG_Connectivity
     /// </summary>
     public string pg_connectivity { get; set; }    
+
+    /// <summary>
+    /// Gets or sets a value indicating the address of the UAT gateway
+    /// </summary>
+    public string UatUrl { get; set; } = "https://uat1.billdesk.com/";
 }
