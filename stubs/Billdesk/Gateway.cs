@@ -51,8 +51,12 @@ public class Gateway
         var gateway = new Gateway(settings);
         app.MapPost("u2/payments/ve1_2/orders/create", gateway.CreateOrderAsync);
         app.MapPost("u2/payments/ve1_2/refunds/create", gateway.CreateRefundAsync);
-        app.MapGet("merchant-uat/sdk/dist/billdesksdk/billdesksdk.esm.js",
-            () => Results.File(Path.Combine(AppContext.BaseDirectory, "Billdesk", "billdesksdk.esm.js"), "text/javascript"));
+        app.MapGet("merchant-uat/sdk/dist/billdesksdk/billdesksdk.esm.js", (HttpResponse response) =>
+        {
+            //a module script, loaded by the merchant's pages from their own origin
+            response.Headers.AccessControlAllowOrigin = "*";
+            return Results.File(Path.Combine(AppContext.BaseDirectory, "Billdesk", "billdesksdk.esm.js"), "text/javascript");
+        });
         app.MapGet("pay", gateway.PaymentPage);
         app.MapPost("pay", gateway.PayAsync);
         app.MapPost("stub/auth_status", async (HttpRequest request) => gateway._authStatus = (await request.ReadFormAsync())["auth_status"]);

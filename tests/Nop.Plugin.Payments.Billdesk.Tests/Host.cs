@@ -42,13 +42,14 @@ public class Host : WebApplicationFactory<Program>
 
     /// <summary>
     /// Creates the gateway order for a placed order as the payment page does, and pays it at the gateway with
-    /// the given auth status; gives the return address and the transaction_response the gateway posts there
+    /// the given auth status (for the order's total unless another is given); gives the return address and the
+    /// transaction_response the gateway posts there
     /// </summary>
-    public async Task<(string returnUrl, string transactionResponse)> PayAtGatewayAsync(string authStatus, int orderId = 1)
+    public async Task<(string returnUrl, string transactionResponse)> PayAtGatewayAsync(string authStatus, int orderId = 1, decimal? total = null)
     {
         var order = await Get<IOrderService>().GetOrderByIdAsync(orderId);
         var gatewayOrder = JsonNode.Parse(await Browser.GetFromJsonAsync<string>(
-            $"/Plugins/Billdesk/CreateOrderChildwindow?orderid={order.OrderGuid}&total={order.OrderTotal}&noporderid={order.Id}"));
+            $"/Plugins/Billdesk/CreateOrderChildwindow?orderid={order.OrderGuid}&total={total ?? order.OrderTotal}&noporderid={order.Id}"));
         using var gateway = new HttpClient { BaseAddress = new Uri(Get<BilldeskPaymentSettings>().UatUrl) };
         await gateway.PostAsync("stub/auth_status", Form(("auth_status", authStatus)));
 
