@@ -53,6 +53,9 @@ public class CheckoutController : HostController
         return (cart, cartTotal.GetValueOrDefault() + await _paymentMethod.GetAdditionalHandlingFeeAsync(cart));
     }
 
+    private async Task<bool> CanPayNowAsync(Order order) =>
+        order?.PaymentStatus == PaymentStatus.Pending && await _paymentMethod.CanRePostProcessPaymentAsync(order);
+
     public async Task<IActionResult> Index()
     {
         var (cart, total) = await GetCartAsync();
@@ -87,7 +90,7 @@ public class CheckoutController : HostController
             return NotFound();
 
         var notes = (await _orderService.GetOrderNotesByOrderIdAsync(order.Id)).Select(note => $"<li>{Encode(note.Note)}</li>");
-        var payNow = order.PaymentStatus == PaymentStatus.Pending && await _paymentMethod.CanRePostProcessPaymentAsync(order)
+        var payNow = await CanPayNowAsync(order)
             ? $"<form method=\"post\" action=\"/Checkout/PayNow?orderId={order.Id}\"><button>Pay now</button></form>"
             : "";
         return Page($"Order {order.CustomOrderNumber}",
@@ -98,7 +101,7 @@ public class CheckoutController : HostController
     public async Task<IActionResult> PayNow(int orderId)
     {
         var order = await _orderService.GetOrderByIdAsync(orderId);
-        if (order?.PaymentStatus != PaymentStatus.Pending || !await _paymentMethod.CanRePostProcessPaymentAsync(order))
+        if (!await CanPayNowAsync(order))
             return RedirectToAction("Completed", new { orderId });
 
         await _paymentMethod.PostProcessPaymentAsync(new PostProcessPaymentRequest { Order = order });

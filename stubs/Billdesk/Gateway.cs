@@ -75,7 +75,9 @@ public class Gateway
     private static IResult Error(int status, string code, string message) =>
         Results.Json(new { status, error_type = "invalid_request", error_code = code, message }, statusCode: status);
 
-    private IResult Signed(JsonObject body) => Results.Text(JWT.Encode(body.ToJsonString(), _key, JwsAlgorithm.HS256), "application/jose");
+    private string Sign(JsonObject body) => JWT.Encode(body.ToJsonString(), _key, JwsAlgorithm.HS256);
+
+    private IResult Signed(JsonObject body) => Results.Text(Sign(body), "application/jose");
 
     /// <summary>
     /// Reads a request's JWS body: signed with the merchant's key, named by its clientid header, for its mercid
@@ -186,7 +188,7 @@ public class Gateway
                 }
             };
             _transactions[transaction["transactionid"].ToString()] = transaction;
-            (field, value) = ("transaction_response", JWT.Encode(transaction.ToJsonString(), _key, JwsAlgorithm.HS256));
+            (field, value) = ("transaction_response", Sign(transaction));
             script = $"if (window.opener) window.opener.postMessage({{ transaction_response: '{value}' }}, '*');";
         }
         else
