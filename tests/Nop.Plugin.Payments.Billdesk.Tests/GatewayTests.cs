@@ -77,6 +77,27 @@ public class GatewayTests
     }
 
     [Fact]
+    public async Task ARefundAfterAFailedTryAndPayNowRefundsThePaidTransaction()
+    {
+        using var host = new Host();
+        await host.ConfigureAsync();
+        await host.PostAsync("/Checkout/Confirm");
+        foreach (var authStatus in new[] { "0399", "0300" })
+        {
+            var (returnUrl, transactionResponse) = await host.PayAtGatewayAsync(authStatus);
+            await host.PostAsync(returnUrl, ("transaction_response", transactionResponse));
+        }
+        var order = await host.Get<IOrderService>().GetOrderByIdAsync(1);
+
+        await host.PostAsync("/Admin/Refund?orderId=1");
+
+        Assert.Equal(PaymentStatus.Refunded, order.PaymentStatus);
+        var record = await host.Get<IBilldeskDataTrackerService>().GetByOrderId(1);
+        Assert.Equal(order.AuthorizationTransactionId, record.transactionid);
+        Assert.StartsWith("RF", record.refund_transactionid);
+    }
+
+    [Fact]
     public async Task RefundsTheGatewayRefusesOrDoesNotKnowLeaveTheOrderPaid()
     {
         using var host = new Host();

@@ -16,7 +16,7 @@ public class StoreBilldeskData : IBilldeskDataTrackerService
     }
     public virtual async Task<StoreBilldeskTransationData> GetByOrderId(int noporderid)
     {
-        return await _storeBilldeskRepository.Table.FirstAsync(t => (t.noporderid == noporderid));
+        return await _storeBilldeskRepository.Table.OrderByDescending(t => t.Id).FirstAsync(t => (t.noporderid == noporderid));
     }
     public virtual async Task InsertBilldeskData(StoreBilldeskTransationData billdeskdata)
     {
