@@ -165,7 +165,7 @@ public class AdminController : HostController
     }
 
     /// <summary>
-    /// Refunds a paid order's whole total, as nopCommerce's admin refund does
+    /// Refunds a paid order's whole total, as nopCommerce's admin refund does: the payment method's errors leave it paid
     /// </summary>
     [HttpPost]
     public async Task<IActionResult> Refund(int orderId)
@@ -178,6 +178,8 @@ public class AdminController : HostController
         try
         {
             var result = await _paymentMethod.RefundAsync(new RefundPaymentRequest { Order = order, AmountToRefund = order.OrderTotal });
+            if (result.Errors.Any())
+                throw new NopException(string.Join("; ", result.Errors));
             order.PaymentStatus = result.NewPaymentStatus;
             await _orderService.UpdateOrderAsync(order);
             note = $"Refund of {order.OrderTotal:0.00}: payment status {result.NewPaymentStatus}";

@@ -175,10 +175,13 @@ namespace Nop.Plugin.Payments.Billdesk.Controllers
             return RedirectToAction("Configure");
         }
 
+        [AuthorizeAdmin]
         [Area(AreaNames.Admin)]
         public async Task<IActionResult> TestCreateOrder(string MerchantId,string MerchantKey,string ClientId,string Itemcode,string Environment)
         {
               
+            if (!await _permissionService.AuthorizeAsync(StandardPermissionProvider.ManagePaymentMethods))
+                return AccessDeniedView();
              await _logger.InformationAsync("Inside TestCreateOrder method");
              string storeLocation = _webHelper.GetStoreLocation();
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Nop.Web.Controllers;
@@ -403,7 +404,7 @@ namespace Nop.Plugin.Payments.Billdesk.Controllers
             {
                     throw new NopException($"Could not find an order ");
             }
-            string samount= $"{order.OrderTotal:0.00}";
+            string samount= order.OrderTotal.ToString("0.00", CultureInfo.InvariantCulture);
             if(samount == amount && order.Id.ToString() == noporderid){
                 StoreBilldeskTransationData record = new StoreBilldeskTransationData()
                 {
@@ -500,7 +501,7 @@ namespace Nop.Plugin.Payments.Billdesk.Controllers
             {
                     throw new NopException($"Could not find an order ");
             }
-            string samount= $"{order.OrderTotal:0.00}";
+            string samount= order.OrderTotal.ToString("0.00", CultureInfo.InvariantCulture);
             if(samount == amount && order.Id.ToString() == noporderid){
                 StoreBilldeskTransationData record = new StoreBilldeskTransationData()
                 {

@@ -475,6 +475,7 @@ namespace Nop.Services.Payments
 
     public class RefundPaymentResult
     {
+        public IList<string> Errors { get; set; } = new List<string>();
         public PaymentStatus NewPaymentStatus { get; set; } = PaymentStatus.Pending;
     }
 

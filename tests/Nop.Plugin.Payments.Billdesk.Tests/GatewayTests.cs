@@ -4,7 +4,10 @@ using System.Text.Json.Nodes;
 using Nop.Core.Domain.Payments;
 using Nop.Plugin.Payments.Billdesk.Domain;
 using Nop.Plugin.Payments.Billdesk.Services;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.DependencyInjection;
 using Nop.Services.Orders;
+using Nop.Services.Security;
 using Xunit;
 
 namespace Nop.Plugin.Payments.Billdesk.Tests;
@@ -22,6 +25,14 @@ public class GatewayTests
             (order["objectid"].ToString(), order["status"].ToString(), order["mercid"].ToString(), order["amount"].ToString(), order["currency"].ToString()));
 
         Assert.Equal(HttpStatusCode.InternalServerError, (await host.Browser.GetAsync(test + "wrong-key")).StatusCode);
+
+        using var visitor = host.WithWebHostBuilder(builder => builder.ConfigureTestServices(services => services.AddSingleton<IPermissionService, NoPermission>()));
+        Assert.Equal(HttpStatusCode.Forbidden, (await visitor.CreateClient().GetAsync(test + "uat-merchant-secret-key")).StatusCode);
+    }
+
+    private class NoPermission : IPermissionService
+    {
+        public Task<bool> AuthorizeAsync(string permission) => Task.FromResult(false);
     }
 
     [Fact]
@@ -57,6 +68,7 @@ public class GatewayTests
     public async Task APaidAnswerInTheSameWindowMarksTheOrderPaidAndARefundKeepsItsRefundId()
     {
         using var host = new Host();
+        host.UseCulture("de-DE");
         await host.ConfigureAsync();
         await host.PostAsync("/Checkout/Confirm");
         var (returnUrl, transactionResponse) = await host.PayAtGatewayAsync("0300");
@@ -122,7 +134,7 @@ public class GatewayTests
 
             Assert.Equal(PaymentStatus.Paid, order.PaymentStatus);
             Assert.Equal("", (await host.Get<IBilldeskDataTrackerService>().GetByOrderId(orderId)).refund_transactionid);
+            Assert.StartsWith("Unable to refund order", (await orders.GetOrderNotesByOrderIdAsync(orderId)).Last().Note);
         }
-        Assert.StartsWith("Unable to refund order", (await orders.GetOrderNotesByOrderIdAsync(2)).Last().Note);
     }
 }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Net.Http.Json;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
@@ -21,6 +22,15 @@ public class Host : WebApplicationFactory<Program>
     public HttpClient Browser => _browser ??= CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
 
     public T Get<T>() => Services.CreateScope().ServiceProvider.GetRequiredService<T>();
+
+    /// <summary>
+    /// Serves the calling test's requests in the named culture, as nopCommerce does for a working language
+    /// </summary>
+    public void UseCulture(string name)
+    {
+        Server.PreserveExecutionContext = true;
+        CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo(name);
+    }
 
     public static FormUrlEncodedContent Form(params (string name, string value)[] fields) =>
         new(fields.Select(field => KeyValuePair.Create(field.name, field.value)));
@@ -49,7 +59,7 @@ public class Host : WebApplicationFactory<Program>
     {
         var order = await Get<IOrderService>().GetOrderByIdAsync(orderId);
         var gatewayOrder = JsonNode.Parse(await Browser.GetFromJsonAsync<string>(
-            $"/Plugins/Billdesk/CreateOrderChildwindow?orderid={order.OrderGuid}&total={total ?? order.OrderTotal}&noporderid={order.Id}"));
+            $"/Plugins/Billdesk/CreateOrderChildwindow?orderid={order.OrderGuid}&total={(total ?? order.OrderTotal).ToString(CultureInfo.InvariantCulture)}&noporderid={order.Id}"));
         using var gateway = new HttpClient { BaseAddress = new Uri(Get<BilldeskPaymentSettings>().UatUrl) };
         await gateway.PostAsync("stub/auth_status", Form(("auth_status", authStatus)));
 

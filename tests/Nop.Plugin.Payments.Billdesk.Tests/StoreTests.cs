@@ -72,6 +72,7 @@ public class StoreTests
     public async Task ConfirmPlacesTheOrderAndSendsTheCustomerToThePaymentPage()
     {
         using var host = new Host();
+        host.UseCulture("de-DE");
         await host.ConfigureAsync();
 
         var response = await host.PostAsync("/Checkout/Confirm");

@@ -63,6 +63,7 @@ public class ViewTests
     public async Task APaidAnswerFromTheChildWindowMarksTheOrderPaid()
     {
         using var host = new Host();
+        host.UseCulture("de-DE");
         await host.ConfigureAsync(childWindow: true);
         await host.PostAsync("/Checkout/Confirm");
         var (returnUrl, transactionResponse) = await host.PayAtGatewayAsync("0300");

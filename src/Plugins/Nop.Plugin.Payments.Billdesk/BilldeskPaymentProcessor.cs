@@ -142,7 +142,7 @@ public class BilldeskPaymentProcessor : BasePlugin, IPaymentMethod
     {
         await _logger.InformationAsync("Inside PostProcessPaymentAsync method");
         var customorderid = postProcessPaymentRequest.Order.CustomOrderNumber;
-        var shoppingCartTotal = postProcessPaymentRequest.Order.OrderTotal.ToString();
+        var shoppingCartTotal = postProcessPaymentRequest.Order.OrderTotal.ToString(CultureInfo.InvariantCulture);
         await _logger.InformationAsync("Cart total: " + shoppingCartTotal);
 
         var storeLocation = _webHelper.GetStoreLocation();
@@ -322,7 +322,7 @@ public class BilldeskPaymentProcessor : BasePlugin, IPaymentMethod
             }
             else
             {
-                return new RefundPaymentResult { NewPaymentStatus = PaymentStatus.Paid };
+                return new RefundPaymentResult { NewPaymentStatus = PaymentStatus.Paid, Errors = new[] { "Refund failed with refund status " + refund_status } };
             }
         }
         catch (Exception e)
