@@ -10,6 +10,7 @@ using Nop.Web.Framework;
 using Nop.Web.Framework.Controllers;
 using Nop.Web.Framework.Mvc.Filters;
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Net.Http;
 using Nop.Plugin.Payments.Billdesk.Models;
@@ -224,7 +225,7 @@ namespace Nop.Plugin.Payments.Billdesk.Controllers
                         mercid = MerchantId,
                         orderid = "ORD"+DateTimeOffset.Now.ToUnixTimeMilliseconds().ToString(),
                         amount= "100",
-                        order_date= DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ"),
+                        order_date= DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture),
                         currency=currency_val,
                         ru = returnurl,
                         itemcode=Itemcode,

@@ -148,7 +148,7 @@ namespace Nop.Plugin.Payments.Billdesk.Controllers
                         mercid=_billdeskPaymentSettings.MerchantId,
                         orderid = "ORD"+DateTimeOffset.Now.ToUnixTimeMilliseconds().ToString(),
                         amount = orderTotal,
-                        order_date = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ"),
+                        order_date = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture),
                         currency = currency_val,
                         ru = returnurl,
                         additional_info = new {
@@ -257,7 +257,7 @@ namespace Nop.Plugin.Payments.Billdesk.Controllers
                         mercid=_billdeskPaymentSettings.MerchantId,
                         orderid = "ORD"+DateTimeOffset.Now.ToUnixTimeMilliseconds().ToString(),
                         amount = total,
-                        order_date = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ"),
+                        order_date = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture),
                         currency = currency_val,
                         ru = returnurl,
                         additional_info = new {

@@ -18,11 +18,13 @@ public class GatewayTests
     public async Task TheConnectivityTestAnswersTheGatewaysOrderForTheTypedCredentialsAndFailsWithAWrongKey()
     {
         using var host = new Host();
+        host.UseCulture("fi-FI");
         const string test = "/Admin/Billdesk/TestCreateOrder?MerchantId=BDUATMERC&ClientId=bduatclient&Itemcode=DIRECT&Environment=UAT&MerchantKey=";
 
         var order = JsonNode.Parse(await host.Browser.GetFromJsonAsync<string>(test + "uat-merchant-secret-key"));
         Assert.Equal(("order", "ACTIVE", "BDUATMERC", "100.00", "356"),
             (order["objectid"].ToString(), order["status"].ToString(), order["mercid"].ToString(), order["amount"].ToString(), order["currency"].ToString()));
+        Assert.Matches(@"^\d{4}-\d\d-\d\dT\d\d:\d\d:\d\dZ$", order["order_date"].ToString());
 
         Assert.Equal(HttpStatusCode.InternalServerError, (await host.Browser.GetAsync(test + "wrong-key")).StatusCode);
 
@@ -39,6 +41,7 @@ public class GatewayTests
     public async Task CreateOrderMakesAGatewayOrderForTheCartTotal()
     {
         using var host = new Host();
+        host.UseCulture("fi-FI");
         await host.ConfigureAsync();
 
         var response = await host.PostAsync("/Plugins/Billdesk/CreateOrder");
@@ -46,12 +49,14 @@ public class GatewayTests
         var order = JsonNode.Parse(await response.Content.ReadFromJsonAsync<string>());
         Assert.Equal(("1347.41", "http://localhost/Plugins/Billdesk/ProcessPaymentWithoutChildWindow"), (order["amount"].ToString(), order["ru"].ToString()));
         Assert.StartsWith("OToken ", order["links"][1]["headers"]["authorization"].ToString());
+        Assert.Matches(@"^\d{4}-\d\d-\d\dT\d\d:\d\d:\d\dZ$", order["order_date"].ToString());
     }
 
     [Fact]
     public async Task CreateOrderChildwindowCarriesThePlacedOrdersGuidAndId()
     {
         using var host = new Host();
+        host.UseCulture("fi-FI");
         await host.ConfigureAsync(childWindow: true);
         await host.PostAsync("/Checkout/Confirm");
         var placed = await host.Get<IOrderService>().GetOrderByIdAsync(1);
@@ -62,6 +67,7 @@ public class GatewayTests
         Assert.Equal((placed.OrderGuid.ToString(), "1", "1347.41", "http://localhost/Plugins/Billdesk/BilldeskAutoClose"),
             (order["additional_info"]["additional_info1"].ToString(), order["additional_info"]["additional_info2"].ToString(),
              order["amount"].ToString(), order["ru"].ToString()));
+        Assert.Matches(@"^\d{4}-\d\d-\d\dT\d\d:\d\d:\d\dZ$", order["order_date"].ToString());
     }
 
     [Fact]
