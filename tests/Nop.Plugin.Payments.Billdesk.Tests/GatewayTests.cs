@@ -14,6 +14,9 @@ namespace Nop.Plugin.Payments.Billdesk.Tests;
 
 public class GatewayTests
 {
+    //the order_date the gateway takes: invariant digits and separators, whatever the store's culture
+    private const string OrderDate = @"^\d{4}-\d\d-\d\dT\d\d:\d\d:\d\dZ$";
+
     [Fact]
     public async Task TheConnectivityTestAnswersTheGatewaysOrderForTheTypedCredentialsAndFailsWithAWrongKey()
     {
@@ -24,7 +27,7 @@ public class GatewayTests
         var order = JsonNode.Parse(await host.Browser.GetFromJsonAsync<string>(test + "uat-merchant-secret-key"));
         Assert.Equal(("order", "ACTIVE", "BDUATMERC", "100.00", "356"),
             (order["objectid"].ToString(), order["status"].ToString(), order["mercid"].ToString(), order["amount"].ToString(), order["currency"].ToString()));
-        Assert.Matches(@"^\d{4}-\d\d-\d\dT\d\d:\d\d:\d\dZ$", order["order_date"].ToString());
+        Assert.Matches(OrderDate, order["order_date"].ToString());
 
         Assert.Equal(HttpStatusCode.InternalServerError, (await host.Browser.GetAsync(test + "wrong-key")).StatusCode);
 
@@ -49,7 +52,7 @@ public class GatewayTests
         var order = JsonNode.Parse(await response.Content.ReadFromJsonAsync<string>());
         Assert.Equal(("1347.41", "http://localhost/Plugins/Billdesk/ProcessPaymentWithoutChildWindow"), (order["amount"].ToString(), order["ru"].ToString()));
         Assert.StartsWith("OToken ", order["links"][1]["headers"]["authorization"].ToString());
-        Assert.Matches(@"^\d{4}-\d\d-\d\dT\d\d:\d\d:\d\dZ$", order["order_date"].ToString());
+        Assert.Matches(OrderDate, order["order_date"].ToString());
     }
 
     [Fact]
@@ -67,7 +70,7 @@ public class GatewayTests
         Assert.Equal((placed.OrderGuid.ToString(), "1", "1347.41", "http://localhost/Plugins/Billdesk/BilldeskAutoClose"),
             (order["additional_info"]["additional_info1"].ToString(), order["additional_info"]["additional_info2"].ToString(),
              order["amount"].ToString(), order["ru"].ToString()));
-        Assert.Matches(@"^\d{4}-\d\d-\d\dT\d\d:\d\d:\d\dZ$", order["order_date"].ToString());
+        Assert.Matches(OrderDate, order["order_date"].ToString());
     }
 
     [Fact]
