@@ -60,10 +60,10 @@ namespace Nop.Plugin.Payments.Billdesk.Controllers
         private readonly ILocalizationService _localizationService;
         private readonly ICustomerService _customerService;
         private readonly IHttpContextAccessor _httpContextAccessor;
-        private readonly IBilldeskDataTrackerService _storeBilldeskData;
+        private readonly IBilldeskDataTrackerService _billdeskDataTrackerService;
 
         public BilldeskCreateOrder(BilldeskPaymentSettings billdeskPaymentSettings, ILogger logger, IWorkContext workContext, IOrderTotalCalculationService orderTotalCalculationService,
-        IShoppingCartService shoppingCartService, IStoreContext storeContext, IWebHelper webHelper, IOrderService orderService, IOrderProcessingService orderProcessingService, IPaymentService paymentService, ICurrencyService currencyService, CurrencySettings currencySettings, ICheckoutAttributeParser checkoutAttributeParser, PaymentSettings paymentSettings, ICheckoutModelFactory checkoutModelFactory, IGenericAttributeService genericAttributeService, IPaymentPluginManager paymentPluginManager, OrderSettings orderSettings, ILocalizationService localizationService, ICustomerService customerService, IHttpContextAccessor httpContextAccessor, IBilldeskDataTrackerService storeBilldeskData)
+        IShoppingCartService shoppingCartService, IStoreContext storeContext, IWebHelper webHelper, IOrderService orderService, IOrderProcessingService orderProcessingService, IPaymentService paymentService, ICurrencyService currencyService, CurrencySettings currencySettings, ICheckoutAttributeParser checkoutAttributeParser, PaymentSettings paymentSettings, ICheckoutModelFactory checkoutModelFactory, IGenericAttributeService genericAttributeService, IPaymentPluginManager paymentPluginManager, OrderSettings orderSettings, ILocalizationService localizationService, ICustomerService customerService, IHttpContextAccessor httpContextAccessor, IBilldeskDataTrackerService billdeskDataTrackerService)
         {
             _billdeskPaymentSettings = billdeskPaymentSettings;
             _logger = logger;
@@ -86,7 +86,7 @@ namespace Nop.Plugin.Payments.Billdesk.Controllers
             _localizationService = localizationService;
             _customerService = customerService;
             _httpContextAccessor = httpContextAccessor;
-            _storeBilldeskData = storeBilldeskData;
+            _billdeskDataTrackerService = billdeskDataTrackerService;
         }
         
         [HttpPost]
@@ -417,7 +417,7 @@ namespace Nop.Plugin.Payments.Billdesk.Controllers
                     refund_transactionid="",
                 };
 
-                await _storeBilldeskData.InsertBilldeskData(record);
+                await _billdeskDataTrackerService.InsertBilldeskData(record);
                 if(auth_status == "0300"){
                     await _orderService.InsertOrderNoteAsync(new OrderNote
                     {
@@ -514,7 +514,7 @@ namespace Nop.Plugin.Payments.Billdesk.Controllers
                     refund_transactionid="",
                 };
 
-                await _storeBilldeskData.InsertBilldeskData(record);
+                await _billdeskDataTrackerService.InsertBilldeskData(record);
                 if(auth_status == "0300"){
                     await _orderService.InsertOrderNoteAsync(new OrderNote
                     {

@@ -9,7 +9,7 @@ namespace Nop.Plugin.Payments.Billdesk.Infrastructure
     {
         public void ConfigureServices(IServiceCollection services, IConfiguration configuration)
         {
-            services.AddScoped<IBilldeskDataTrackerService, StoreBilldeskData>();
+            services.AddScoped<IBilldeskDataTrackerService, BilldeskDataTrackerService>();
         }
 
         public void Configure(IApplicationBuilder application)

@@ -61,7 +61,7 @@ public class BilldeskPaymentProcessor : BasePlugin, IPaymentMethod
     private readonly ILogger _logger;
     private readonly BilldeskPaymentSettings _billdeskPaymentSettings;
     private readonly IOrderProcessingService _orderProcessingService;
-    private readonly IBilldeskDataTrackerService _storeBilldeskData;
+    private readonly IBilldeskDataTrackerService _billdeskDataTrackerService;
     #endregion
 
     #region Ctor
@@ -92,7 +92,7 @@ public class BilldeskPaymentProcessor : BasePlugin, IPaymentMethod
         ILogger logger,
         BilldeskPaymentSettings billdeskPaymentSettings,
         IOrderProcessingService orderProcessingService,
-        IBilldeskDataTrackerService storeBilldeskData)
+        IBilldeskDataTrackerService billdeskDataTrackerService)
     {
         _currencySettings = currencySettings;
         _addressService = addressService;
@@ -119,7 +119,7 @@ public class BilldeskPaymentProcessor : BasePlugin, IPaymentMethod
         _logger = logger;
         _billdeskPaymentSettings = billdeskPaymentSettings;
         _orderProcessingService = orderProcessingService;
-        _storeBilldeskData = storeBilldeskData;
+        _billdeskDataTrackerService = billdeskDataTrackerService;
     }
     #endregion
     #region Methods
@@ -231,7 +231,7 @@ public class BilldeskPaymentProcessor : BasePlugin, IPaymentMethod
     /// <returns>Result</returns>
     public async Task<RefundPaymentResult> RefundAsync(RefundPaymentRequest refundPaymentRequest)
     {
-        var billdeskdata = await _storeBilldeskData.GetByOrderId(refundPaymentRequest.Order.Id);
+        var billdeskdata = await _billdeskDataTrackerService.GetByOrderId(refundPaymentRequest.Order.Id);
         if (billdeskdata == null)
             throw new ArgumentException("No record found with the specified id");
 
@@ -299,7 +299,7 @@ public class BilldeskPaymentProcessor : BasePlugin, IPaymentMethod
 
             if (refund_status == "0699")
             {
-                var refunddata = await _storeBilldeskData.GetByOrderId(refundPaymentRequest.Order.Id);
+                var refunddata = await _billdeskDataTrackerService.GetByOrderId(refundPaymentRequest.Order.Id);
 
                 var record = new StoreBilldeskTransationData()
                 {
@@ -313,7 +313,7 @@ public class BilldeskPaymentProcessor : BasePlugin, IPaymentMethod
                     refund_transactionid = refundid
                 };
 
-                await _storeBilldeskData.UpdateBilldeskData(record);
+                await _billdeskDataTrackerService.UpdateBilldeskData(record);
 
                 await _logger.InformationAsync("Response received from refund transation: " + pgresponse);
 

@@ -3,16 +3,16 @@ using Nop.Data;
 using Nop.Plugin.Payments.Billdesk.Domain;
 namespace Nop.Plugin.Payments.Billdesk.Services;
 
-public class StoreBilldeskData : IBilldeskDataTrackerService
+public class BilldeskDataTrackerService : IBilldeskDataTrackerService
 {
     private readonly IRepository<StoreBilldeskTransationData> _storeBilldeskRepository;
-    public StoreBilldeskData(IRepository<StoreBilldeskTransationData> storeBilldeskRepository)
+    public BilldeskDataTrackerService(IRepository<StoreBilldeskTransationData> storeBilldeskRepository)
     {
         _storeBilldeskRepository = storeBilldeskRepository;
     }
-    public virtual async Task<StoreBilldeskTransationData> GetByIdBilldeskData(int noporderid)
+    public virtual async Task<StoreBilldeskTransationData> GetByIdBilldeskData(int id)
     {
-        return await _storeBilldeskRepository.GetByIdAsync(noporderid, cache => default);
+        return await _storeBilldeskRepository.GetByIdAsync(id, cache => default);
     }
     public virtual async Task<StoreBilldeskTransationData> GetByOrderId(int noporderid)
     {

@@ -3,7 +3,7 @@ namespace Nop.Plugin.Payments.Billdesk.Services;
 
 public interface IBilldeskDataTrackerService
 {
-    Task<StoreBilldeskTransationData> GetByIdBilldeskData(int noporderid);
+    Task<StoreBilldeskTransationData> GetByIdBilldeskData(int id);
     Task<StoreBilldeskTransationData> GetByOrderId(int noporderid);
     Task InsertBilldeskData(StoreBilldeskTransationData billdeskdata);
     Task UpdateBilldeskData(StoreBilldeskTransationData billdeskdata);
