@@ -373,15 +373,15 @@ public class BilldeskPaymentProcessor : BasePlugin, IPaymentMethod
         var status = "";
         bool hide_window = true;
 
-        foreach (var key in form)
+        foreach (var keyval in form)
         {
-            if (key.Key == "transaction_response")
+            if (keyval.Key == "transaction_response")
             {
-                pgtransaction_response = key.Value;
+                pgtransaction_response = keyval.Value;
             }
-            if (key.Key == "status")
+            if (keyval.Key == "status")
             {
-                status = key.Value;
+                status = keyval.Value;
             }
         }
         if (status == "111" || pgtransaction_response == "")
@@ -390,10 +390,10 @@ public class BilldeskPaymentProcessor : BasePlugin, IPaymentMethod
         }
 
         string secretKey = _billdeskPaymentSettings.MerchantKey;
-        var key1 = new Jwk(Encoding.UTF8.GetBytes(secretKey));
-        string pgreponse1 = JWT.Decode(pgtransaction_response, key1, JwsAlgorithm.HS256);
+        var key = new Jwk(Encoding.UTF8.GetBytes(secretKey));
+        string pgresponse = JWT.Decode(pgtransaction_response, key, JwsAlgorithm.HS256);
 
-        JObject json = JObject.Parse(pgreponse1);
+        JObject json = JObject.Parse(pgresponse);
 
         var auth_status = json["auth_status"].ToString();
         var orderid = json["orderid"].ToString();
