@@ -361,7 +361,6 @@ namespace Nop.Plugin.Payments.Billdesk.Controllers
             Jwk key = new Jwk(Encoding.UTF8.GetBytes(secretKey));
             string pgresponse = JWT.Decode(transaction_response, key, JwsAlgorithm.HS256);
             JObject jobject = JObject.Parse(pgresponse);
-            ProcessPaymentResult result = new ProcessPaymentResult() ;
             string auth_status=jobject["auth_status"].ToString();
             string orderId=jobject["orderid"].ToString();
             string transactionid=jobject["transactionid"].ToString();
@@ -432,7 +431,6 @@ namespace Nop.Plugin.Payments.Billdesk.Controllers
                         order.AuthorizationTransactionId = transactionid;
                         await _orderService.UpdateOrderAsync(order);
                     }
-                    result.NewPaymentStatus = PaymentStatus.Paid;
                     return RedirectToRoute("CheckoutCompleted", new { orderId = order.Id });
                 }else if(auth_status == "0002"){
                     await _orderService.InsertOrderNoteAsync(new OrderNote
@@ -443,7 +441,6 @@ namespace Nop.Plugin.Payments.Billdesk.Controllers
                         CreatedOnUtc = DateTime.UtcNow
                     });
                     order.AuthorizationTransactionId = transactionid;
-                    result.NewPaymentStatus = PaymentStatus.Voided;
                     return RedirectToAction("Index", "Home", new { area = string.Empty }); 
                     
                 }else if(auth_status == "0399"){
@@ -455,7 +452,6 @@ namespace Nop.Plugin.Payments.Billdesk.Controllers
                         CreatedOnUtc = DateTime.UtcNow
                     });
                     order.AuthorizationTransactionId = transactionid;
-                    result.NewPaymentStatus = PaymentStatus.Voided;
                     return RedirectToAction("Index", "Home", new { area = string.Empty }); 
                 }
             }
@@ -469,7 +465,6 @@ namespace Nop.Plugin.Payments.Billdesk.Controllers
             Jwk key = new Jwk(Encoding.UTF8.GetBytes(secretKey));
             string pgresponse = JWT.Decode(transaction_response, key, JwsAlgorithm.HS256);
             JObject jobject = JObject.Parse(pgresponse);
-            ProcessPaymentResult result = new ProcessPaymentResult() ;
             string auth_status=jobject["auth_status"].ToString();
             string orderId=jobject["orderid"].ToString();
             string transactionid=jobject["transactionid"].ToString();
@@ -483,7 +478,6 @@ namespace Nop.Plugin.Payments.Billdesk.Controllers
             await _logger.InformationAsync("transaction_date: "+transaction_date);
             DateTimeOffset dateTimeOffset = DateTimeOffset.Parse(transaction_date);
             
-            ProcessPaymentRequest paymentRequest = new ProcessPaymentRequest();
             
             
             Guid ownerIdGuid = Guid.Empty;
@@ -529,7 +523,6 @@ namespace Nop.Plugin.Payments.Billdesk.Controllers
                         order.AuthorizationTransactionId = transactionid;
                         await _orderService.UpdateOrderAsync(order);
                     }
-                    result.NewPaymentStatus = PaymentStatus.Paid;
                     return RedirectToAction("Completed", "Checkout", new { orderId = order.Id });
                 }else if(auth_status == "0002"){
                     await _orderService.InsertOrderNoteAsync(new OrderNote
@@ -540,7 +533,6 @@ namespace Nop.Plugin.Payments.Billdesk.Controllers
                         CreatedOnUtc = DateTime.UtcNow
                     });
                     order.AuthorizationTransactionId = transactionid;
-                    result.NewPaymentStatus = PaymentStatus.Voided;
                     return RedirectToAction("Index", "Home", new { area = string.Empty }); 
                     
                 }else if(auth_status == "0399"){
@@ -552,7 +544,6 @@ namespace Nop.Plugin.Payments.Billdesk.Controllers
                         CreatedOnUtc = DateTime.UtcNow
                     });
                     order.AuthorizationTransactionId = transactionid;
-                    result.NewPaymentStatus = PaymentStatus.Voided;
                     return RedirectToAction("Index", "Home", new { area = string.Empty }); 
                 }
             }

@@ -235,15 +235,12 @@ public class BilldeskPaymentProcessor : BasePlugin, IPaymentMethod
         if (billdeskdata == null)
             throw new ArgumentException("No record found with the specified id");
 
-        decimal? amount = refundPaymentRequest.AmountToRefund == refundPaymentRequest.Order.OrderTotal ? null : refundPaymentRequest.AmountToRefund;
-
         var order = await _orderService.GetOrderByIdAsync(refundPaymentRequest.Order.Id);
 
         if (order == null)
             throw new ArgumentException("No order found with the specified id");
 
         string MerchantId = _billdeskPaymentSettings.MerchantId;
-        string Environment = _billdeskPaymentSettings.Environment;
 
         try
         {
@@ -352,8 +349,6 @@ public class BilldeskPaymentProcessor : BasePlugin, IPaymentMethod
     {
         if (form == null)
             throw new ArgumentNullException(nameof(form));
-
-        var errors = new List<string>();
 
         return Task.FromResult<IList<string>>(new List<string>());
     }
