@@ -478,8 +478,6 @@ namespace Nop.Plugin.Payments.Billdesk.Controllers
             await _logger.InformationAsync("transaction_date: "+transaction_date);
             DateTimeOffset dateTimeOffset = DateTimeOffset.Parse(transaction_date);
             
-            
-            
             Guid ownerIdGuid = Guid.Empty;
             try
                 {
